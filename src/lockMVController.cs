@@ -114,6 +114,7 @@ public class lockMVController : IBaseMVController
 
         if (_timerGfx != null)
         {
+            _lockNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
             GameObject.Destroy(_timerGfx.item.gameObject);
             _timerGfx = null;
         }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using blr.Unity;
-using blrGui = blr.Unity.Gui.System;
+using blrGui = syvelin.Unity.Gui.System;
 
 /// <summary>
 /// Application orientation.

@@ -3,6 +3,7 @@ using syvelin;
 using System;
 using System.Collections.Generic;
 using syvelin.Eden;
+using syvelin.Eden.SceneGraph;
 using System.Linq;
 using System.Globalization;
 
@@ -109,6 +110,7 @@ public class pulseMVController : IBaseMVController
 		}
 
 		if (_timerGfx != null) {
+			_pulseNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
 			UnityEngine.GameObject.Destroy (_timerGfx.item.gameObject);
 			_timerGfx = null;
 		}

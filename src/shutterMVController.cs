@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using syvelin.Eden;
+using syvelin.Eden.SceneGraph;
+using SceneGraph = syvelin.Eden.SceneGraph;
 using System.Globalization;
 
 /// <summary>
@@ -134,6 +136,7 @@ public class shutterMVController : IBaseMVController
 
         if (_timerGfx != null)
         {
+            _shutterNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
             GameObject.Destroy(_timerGfx.item.gameObject);
             _timerGfx = null;
         }

@@ -113,6 +113,7 @@ public class sliderMVController: IBaseMVController
 
         if (_timerGfx!=null)
         {
+            _sliderNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
             GameObject.Destroy(_timerGfx.item.gameObject);
             _timerGfx = null;
         }
@@ -626,7 +627,7 @@ public class sliderMVController: IBaseMVController
 
                         syvelinIGui3dEveRowSliderProController slider = CloneComponent();
                         // New rows start from the node's current value.
-                        slider.SetValue(_sliderNode.value);
+                        slider.SetValue(Mathf.Lerp(_sliderNode.min, _sliderNode.max, _sliderNode.value));
                         row.AddComponent(slider, nodeBase.reference);
                         row.Update();
                     };
@@ -709,7 +710,7 @@ public class sliderMVController: IBaseMVController
                         syvelinIGui3dEveRowForceTimerProController row = _forceTimerGfx.addEvent(EForceTimerRowStyle.StartDate);
 
                         syvelinIGui3dEveRowSliderProController slider = CloneComponent();
-                        slider.SetValue(_sliderNode.value);
+                        slider.SetValue(Mathf.Lerp(_sliderNode.min, _sliderNode.max, _sliderNode.value));
                         row.AddComponent(slider, nodeBase.reference);
                         row.Update();
                     };

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using syvelin;
 using syvelin.Eden;
+using syvelin.Eden.SceneGraph;
 using SceneGraph = syvelin.Eden.SceneGraph;
 
 /// <summary>
@@ -139,6 +140,7 @@ public class switchMVController : IBaseMVController
             // remove timer
             if (_timerGfx != null)
             {
+                _switchNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
                 UnityEngine.Object.Destroy(_timerGfx.item.gameObject);
                 _timerGfx = null;
             }

@@ -187,6 +187,7 @@ public class thermostatMVController : IBaseMVController
         }
         if (_timerGfx != null)
         {
+            _thermostatNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
             UnityEngine.Object.Destroy(_timerGfx.item.gameObject);
             _timerGfx = null;
         }

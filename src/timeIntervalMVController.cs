@@ -67,13 +67,14 @@ public class timeIntervalMVController : IBaseMVController {
             // Row edits go back into the node as JSON, which raises the Model case in
             // onValueChangeCallback.
             _timeIntervalGfx.onValueChange                 +=sender => { _timeIntervalNode.SetValue(sender.Value.ToJson());};
+            _timeIntervalGfx.onClickComponentCallback      += onBuildOptions;
             // Raises onGuiBehaviourChangeCallback right away, so hide and disable start in step
             // with the node.
             _timeIntervalNode.ComputeGuiBehaviour();
 
             // Sets the starting disabled state and waiting bar for a reply that is already
-            // pending.
-            _timeIntervalGfx.IsDisable = _timeIntervalNode.isWaitingResponse;
+            // pending; a node disabled in its own right stays disabled.
+            _timeIntervalGfx.IsDisable = _timeIntervalNode.isDisable || _timeIntervalNode.isWaitingResponse;
             _timeIntervalGfx.baseItemRow.isFeedbackBarVisible = _timeIntervalNode.isWaitingResponse;
         }
     }

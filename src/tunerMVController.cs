@@ -131,6 +131,7 @@ public class tunerMVController : IBaseMVController
         }
         if (_timerGfx != null)
         {
+            _tunerNode.scene.logicDataTunnel.onValueChangeCallback -= onCalendarDaysLogicDataMessage;
             // An open panel's GameObject is destroyed with the controller so it is not left on
             // screen.
             UnityEngine.Object.Destroy(_timerGfx.item.gameObject);
