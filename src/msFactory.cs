@@ -1,3 +1,5 @@
+using UnityEngine;
+
 /// <summary>
 /// Makes the GUI's rows and panels, each on a GameObject of the given name or label.
 /// </summary>
@@ -5,12 +7,12 @@ public static class msFactory
 {
     public static syvelinIGui3dEveTimerProController CreateTimer(string name)
     {
-        return new syvelinGui3dEveTimerProController(name);
+        return new GameObject(name).AddComponent<syvelinGui3dEveTimerProController>();
     }
 
     public static syvelinIGui3dEveForceTimerProController CreateForceTimer(string name)
     {
-        return new syvelinGui3dEveForceTimerProController(name);
+        return new GameObject(name).AddComponent<syvelinGui3dEveForceTimerProController>();
     }
 
     public static syvelinIGui3dEveRowLockProController CreateLock(string label)

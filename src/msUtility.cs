@@ -65,7 +65,7 @@ public static class msUtility
     public static double RoundWithStep(float value, float step, int numberOfDigit)
     {
         double steps = Math.Round(value / (double)step, MidpointRounding.AwayFromZero);
-        return Math.Round(steps * step, numberOfDigit);
+        return Math.Round(steps * step, numberOfDigit, MidpointRounding.AwayFromZero);
     }
 
     /// <summary>

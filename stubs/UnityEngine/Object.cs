@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (a host program, not rebuilt here): objects, game objects,
 // components and the host's frame loop. AddComponent runs Awake; RunFrame runs Start once, then
-// Update, on each live behaviour; Destroy takes a behaviour or a whole game object out.
+// Update, on each live behaviour; Destroy takes a behaviour or a whole game object, with its
+// children, out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,8 +20,12 @@ namespace UnityEngine
         {
             GameObject gameObject = obj as GameObject;
             if (gameObject != null)
+            {
                 foreach (Component component in gameObject.components)
                     component.destroyed = true;
+                foreach (Transform child in gameObject.transform.children.ToArray())
+                    Destroy(child.gameObject);
+            }
             obj.destroyed = true;
             live.RemoveAll(b => b.destroyed);
         }
@@ -64,12 +69,13 @@ namespace UnityEngine
     public class GameObject : Object
     {
         public int layer;
-        public Transform transform = new Transform();
+        public Transform transform;
         internal List<Component> components = new List<Component>();
 
         public GameObject(string name)
         {
             this.name = name;
+            transform = new Transform { gameObject = this };
         }
 
         public T AddComponent<T>() where T : Component, new()
@@ -101,9 +107,26 @@ namespace UnityEngine
         internal bool started;
     }
 
+    /// <summary>A child goes when its parent's game object is destroyed.</summary>
     public class Transform
     {
         public Vector3 localPosition;
+        public GameObject gameObject { get; internal set; }
+        internal List<Transform> children = new List<Transform>();
+        Transform _parent;
+
+        public Transform parent
+        {
+            get { return _parent; }
+            set
+            {
+                if (_parent != null)
+                    _parent.children.Remove(this);
+                _parent = value;
+                if (value != null)
+                    value.children.Add(this);
+            }
+        }
     }
 
     public static class Debug

@@ -95,7 +95,7 @@ namespace syvelin.Unity.Gui
 
         public static syvelinIGui3dEventProController CreateEvent()
         {
-            return new syvelinGui3dEventProController();
+            return new GameObject("_event").AddComponent<syvelinGui3dEventProController>();
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's 3D GUI (a renderer, not rebuilt here): the week-timer panel with its
-// event summaries and event editor, and the force-timer panel with its rows. Each keeps what the
+// event summaries and event editor, and the force-timer panel with its rows. The panels are
+// behaviours on their item's GameObject, so the scene's live panels can be found. Each keeps what the
 // controllers put in it; the panels' own work for their callers is real: the timer panel raises the
 // day callbacks to refill its list, the force-timer panel gives its rows back as ForceTimerModels.
 // A user's gesture (or a test) sets what the user picked and invokes the panel's callback.
@@ -46,13 +47,8 @@ public interface syvelinIGui3dEveTimerProController
     void Update();
 }
 
-public class syvelinGui3dEveTimerProController : syvelinIGui3dEveTimerProController
+public class syvelinGui3dEveTimerProController : MonoBehaviour, syvelinIGui3dEveTimerProController
 {
-    public syvelinGui3dEveTimerProController(string name)
-    {
-        item = new GameObject(name).AddComponent<syvelinGui3dItem>();
-    }
-
     public syvelinGui3dItem item { get; private set; }
     public string label { get; set; }
     public bool useModeInEvents { get; set; }
@@ -100,9 +96,11 @@ public class syvelinGui3dEveTimerProController : syvelinIGui3dEveTimerProControl
         return ((syvelinGui3dEveEventSummaryProController)summary).userData;
     }
 
+    /// <summary>The editor becomes part of the panel and goes with it.</summary>
     public void SetEventController(syvelinIGui3dEventProController editor)
     {
         eventController = editor;
+        ((syvelinGui3dEventProController)editor).transform.parent = transform;
     }
 
     public void SelectToday()
@@ -121,6 +119,11 @@ public class syvelinGui3dEveTimerProController : syvelinIGui3dEveTimerProControl
     {
         if (onDayRebuildCallback != null)
             onDayRebuildCallback(this);
+    }
+
+    void Awake()
+    {
+        item = gameObject.AddComponent<syvelinGui3dItem>();
     }
 
     public void Update()
@@ -180,14 +183,19 @@ public interface syvelinIGui3dEventProController
     void Update();
 }
 
-public class syvelinGui3dEventProController : syvelinIGui3dEventProController
+public class syvelinGui3dEventProController : MonoBehaviour, syvelinIGui3dEventProController
 {
-    public syvelinGui3dItem item { get; } = new GameObject("_event").AddComponent<syvelinGui3dItem>();
+    public syvelinGui3dItem item { get; private set; }
     public int maskDays { get; set; }
     public byte hours { get; set; }
     public byte minutes { get; set; }
     public Action<syvelinIGui3dEventProController> onBackCallback { get; set; }
     public Action<syvelinIGui3dEventProController> onDeleteCallback { get; set; }
+
+    void Awake()
+    {
+        item = gameObject.AddComponent<syvelinGui3dItem>();
+    }
 
     public void Update()
     {
@@ -206,13 +214,8 @@ public interface syvelinIGui3dEveForceTimerProController
     List<ForceTimerModel> GetData();
 }
 
-public class syvelinGui3dEveForceTimerProController : syvelinIGui3dEveForceTimerProController
+public class syvelinGui3dEveForceTimerProController : MonoBehaviour, syvelinIGui3dEveForceTimerProController
 {
-    public syvelinGui3dEveForceTimerProController(string name)
-    {
-        item = new GameObject(name).AddComponent<syvelinGui3dItem>();
-    }
-
     public syvelinGui3dItem item { get; private set; }
     public string label { get; set; }
     public List<syvelinGui3dEveRowForceTimerProController> rows = new List<syvelinGui3dEveRowForceTimerProController>();
@@ -224,6 +227,11 @@ public class syvelinGui3dEveForceTimerProController : syvelinIGui3dEveForceTimer
         syvelinGui3dEveRowForceTimerProController row = new syvelinGui3dEveRowForceTimerProController { uiStyle = style };
         rows.Add(row);
         return row;
+    }
+
+    void Awake()
+    {
+        item = gameObject.AddComponent<syvelinGui3dItem>();
     }
 
     public void removeAllItemToList()
