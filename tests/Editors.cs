@@ -112,10 +112,13 @@ public static class Editors
 
             home.Click(mode);
             home.Frame();
-            row = Assert.Single(Home.Panel<syvelinGui3dEveForceTimerProController>().rows);
+            panel = Home.Panel<syvelinGui3dEveForceTimerProController>();
+            row = Assert.Single(panel.rows);
             Assert.Equal(new DateTime(2026, 12, 24), row.startDateTime);
             Assert.Equal(style, row.uiStyle);
             Assert.Equal(listedValue, row.component.ValueText());
+            panel.onBackCallback(panel);
+            Assert.Equal(new[] { "other", node.reference }, ForceTimerModel.FromJSON(home.Sent().parameters["set"]).Select(m => m.ComponentID));
         }
     }
 
