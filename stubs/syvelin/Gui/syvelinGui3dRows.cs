@@ -110,7 +110,7 @@ public abstract class syvelinGui3dRowProController : syvelinIGui3dBaseController
 }
 
 /// <summary>A row whose value is on (1) or off (0).</summary>
-public abstract class syvelinGui3dOnOffRowProController : syvelinGui3dRowProController
+public abstract class syvelinGui3dOnOffRowProController : syvelinGui3dRowProController, syvelinIGui3dOnOffRowProController
 {
     bool _value;
     IconModel _icon;
@@ -128,17 +128,21 @@ public abstract class syvelinGui3dOnOffRowProController : syvelinGui3dRowProCont
     }
 }
 
-public interface syvelinIGui3dEveRowLockProController : syvelinIGui3dBaseController
+public interface syvelinIGui3dOnOffRowProController : syvelinIGui3dBaseController
+{
+    void SetValue(bool value);
+    bool GetValue();
+    IconModel GetIcon();
+    void SetIcon(IconModel icon);
+}
+
+public interface syvelinIGui3dEveRowLockProController : syvelinIGui3dOnOffRowProController
 {
     Action<syvelinIGui3dEveRowLockProController> onValueChangeCallback { get; set; }
     syvelinGui3dText text { get; }
     ELockRequestPasswordMode passwordMode { get; set; }
     /// <summary>The MD5 of the password the user must give.</summary>
     string password { get; set; }
-    void SetValue(bool value);
-    bool GetValue();
-    IconModel GetIcon();
-    void SetIcon(IconModel icon);
 }
 
 public class syvelinGui3dEveRowLockProController : syvelinGui3dOnOffRowProController, syvelinIGui3dEveRowLockProController
@@ -151,13 +155,9 @@ public class syvelinGui3dEveRowLockProController : syvelinGui3dOnOffRowProContro
     public string password { get; set; }
 }
 
-public interface syvelinIGui3dEveRowPulseProController : syvelinIGui3dBaseController
+public interface syvelinIGui3dEveRowPulseProController : syvelinIGui3dOnOffRowProController
 {
     Action<syvelinIGui3dEveRowPulseProController> onValueChangeCallback { get; set; }
-    void SetValue(bool value);
-    bool GetValue();
-    IconModel GetIcon();
-    void SetIcon(IconModel icon);
 }
 
 public class syvelinGui3dEveRowPulseProController : syvelinGui3dOnOffRowProController, syvelinIGui3dEveRowPulseProController
