@@ -89,11 +89,6 @@ namespace UnityEngine
                 Add(behaviour);
             return component;
         }
-
-        public T GetComponent<T>() where T : Component
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
     }
 
     public class Component : Object

@@ -63,11 +63,9 @@ public class syvelinGui3dBaseItemRow
 public class syvelinGui3dText
 {
     public string text;
-    public string drawnText;
 
     public void Update()
     {
-        drawnText = text;
     }
 }
 
