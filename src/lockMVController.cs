@@ -65,12 +65,14 @@ public class lockMVController : IBaseMVController
                 case ELockPasswordRequest.Deactivation: this._lockGfx.passwordMode = ELockRequestPasswordMode.Deactivation; break;
             }
 
-            
+            // A dynamic password that arrives later replaces the fallback below.
+            if (this._lockNode.dynamicPassword != null && this._lockNode.dynamicPassword.infoValue != null)
+                this._lockNode.dynamicPassword.infoValue.onValueChangeCallback += onPasswordChange;
+
             if (this._lockNode.dynamicPassword == null)
                 this._lockGfx.password = msUtility.CalculateMD5Hash(this._lockNode.password);
             else if (this._lockNode.dynamicPassword.infoValue != null && !string.IsNullOrEmpty(this._lockNode.dynamicPassword.infoValue.value))
             {
-                this._lockNode.dynamicPassword.infoValue.onValueChangeCallback += onPasswordChange;
                 this._lockGfx.password = this._lockNode.dynamicPassword.infoValue.value;
             }
             else
@@ -508,6 +510,7 @@ public class lockMVController : IBaseMVController
 
             case EEditMode.Favorites:
                 {
+                    if (this._msSceneController == null) break;
                     this._msSceneController.AddFavoriteToCurrentNode(this._lockNode);
                     this._lockGfx.baseItemRow.isConfirmActionBarVisible = true;
                 }
@@ -540,23 +543,26 @@ public class lockMVController : IBaseMVController
 
                 this._forceTimerGfx.onBackCallback = (syvelinIGui3dEveForceTimerProController sender) =>
                 {
-                    forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                    if (forceTimerTmp != null)
+                    {
+                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                    List<ForceTimerModel> array = sender.GetData();
-                    forceTimerTmp.AddRange(array);
-                    string value = ForceTimerModel.ToJSON(forceTimerTmp);
+                        List<ForceTimerModel> array = sender.GetData();
+                        forceTimerTmp.AddRange(array);
+                        string value = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                    Dictionary<string, string> paramsDict = new Dictionary<string, string>();
-                    paramsDict.Add("set", value);
+                        Dictionary<string, string> paramsDict = new Dictionary<string, string>();
+                        paramsDict.Add("set", value);
 
-                    LogicDataTunnelProtocol setData = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
-                                                                                ELogicDataTunnelCommandType.Request,
-                                                                                msUtility.InstanceID(),
-                                                                                LogicDataTunnelProtocol.EVELogicID,
-                                                                                _lockNode.reference,
-                                                                                paramsDict);
+                        LogicDataTunnelProtocol setData = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
+                                                                                    ELogicDataTunnelCommandType.Request,
+                                                                                    msUtility.InstanceID(),
+                                                                                    LogicDataTunnelProtocol.EVELogicID,
+                                                                                    _lockNode.reference,
+                                                                                    paramsDict);
 
-                    msUtility.logicDataTunnelManager().SendMessage(setData);
+                        msUtility.logicDataTunnelManager().SendMessage(setData);
+                    }
 
                     GameObject.Destroy(this._forceTimerGfx.item.gameObject);
                     this._forceTimerGfx = null;
@@ -576,6 +582,8 @@ public class lockMVController : IBaseMVController
                         fer.Update();
                     };
 
+                // Back merges into the list of this editor's own reply only.
+                forceTimerTmp = null;
                 _lockNode.scene.logicDataTunnel.onValueChangeCallback += onForceTimerLogicDataMessage;
                 Dictionary<string, string> paramsDic = new Dictionary<string, string>();
                 paramsDic.Add("get", "");
@@ -617,23 +625,26 @@ public class lockMVController : IBaseMVController
 
                 this._forceTimerGfx.onBackCallback = (syvelinIGui3dEveForceTimerProController sender) =>
                 {
-                    forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                    if (forceTimerTmp != null)
+                    {
+                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                    List<ForceTimerModel> array = sender.GetData();
-                    forceTimerTmp.AddRange(array);
-                    string value = ForceTimerModel.ToJSON(forceTimerTmp);
+                        List<ForceTimerModel> array = sender.GetData();
+                        forceTimerTmp.AddRange(array);
+                        string value = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                    Dictionary<string, string> paramsDict = new Dictionary<string, string>();
-                    paramsDict.Add("set", value);
+                        Dictionary<string, string> paramsDict = new Dictionary<string, string>();
+                        paramsDict.Add("set", value);
 
-                    LogicDataTunnelProtocol setData = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
-                                                                                ELogicDataTunnelCommandType.Request,
-                                                                                msUtility.InstanceID(),
-                                                                                LogicDataTunnelProtocol.EVELogicID,
-                                                                                _lockNode.reference,
-                                                                                paramsDict);
+                        LogicDataTunnelProtocol setData = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
+                                                                                    ELogicDataTunnelCommandType.Request,
+                                                                                    msUtility.InstanceID(),
+                                                                                    LogicDataTunnelProtocol.EVELogicID,
+                                                                                    _lockNode.reference,
+                                                                                    paramsDict);
 
-                    msUtility.logicDataTunnelManager().SendMessage(setData);
+                        msUtility.logicDataTunnelManager().SendMessage(setData);
+                    }
 
                     GameObject.Destroy(this._forceTimerGfx.item.gameObject);
                     this._forceTimerGfx = null;
@@ -653,6 +664,8 @@ public class lockMVController : IBaseMVController
                     fer.Update();
                 };
 
+                // Back merges into the list of this editor's own reply only.
+                forceTimerTmp = null;
                 _lockNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;
                 Dictionary<string, string> paramsDic2 = new Dictionary<string, string>();
                 paramsDic2.Add("get", "");
@@ -710,7 +723,7 @@ public class lockMVController : IBaseMVController
         row.SetIcon(_lockGfx.GetIcon());
         row.SetValue(_lockGfx.GetValue());
         row.baseItemRow.withoutBackground = true;
-        row.password = msUtility.CalculateMD5Hash(_lockNode.password);
+        row.password = _lockGfx.password;
         row.item.eVisualStyle = syvelinGui3dItem.EVisualStyle.SummaryStyle;
         return row;
     }

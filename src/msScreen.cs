@@ -89,13 +89,12 @@ public static class msScreen
 
 	public static float SafeBarTopSize {
 		get {
-			// Landscape screens and any device whose model starts with "iPad" report no top bar,
-			// and the bottom bar takes safeArea.y instead, so the two bars are never both taken
-			// from the same inset.
+			// Landscape screens and any device whose model starts with "iPad" report no top bar.
+			// The safe area counts from the bottom left, so the top bar is what lies above it.
 			if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight || SystemInfo.deviceModel.StartsWith ("iPad"))
 				return 0f;
 			else
-				return Screen.safeArea.y * blrGui.mainCamera.pixelSize.y;
+				return (Screen.height - Screen.safeArea.height - Screen.safeArea.y) * blrGui.mainCamera.pixelSize.y;
 		}
 	}
 
@@ -104,7 +103,7 @@ public static class msScreen
 			if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight || SystemInfo.deviceModel.StartsWith ("iPad"))
 				return Screen.safeArea.y * blrGui.mainCamera.pixelSize.y;
 			else
-				return (Screen.height - Screen.safeArea.height - Screen.safeArea.y) *  blrGui.mainCamera.pixelSize.y;
+				return Screen.safeArea.y *  blrGui.mainCamera.pixelSize.y;
 		}
 	}
 

@@ -215,25 +215,27 @@ public class pulseMVController : IBaseMVController
 				// Entries for this component are dropped from the shared list and replaced with
 				// the editor's rows, so entries for other components sent in the last "get"
 				// response are sent back unchanged in the "set" request.
-				forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference); 
+				if (forceTimerTmp != null) {
+					forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference); 
 
-				List<ForceTimerModel> rows = sender.GetData ();
-				forceTimerTmp.AddRange (rows);
+					List<ForceTimerModel> rows = sender.GetData ();
+					forceTimerTmp.AddRange (rows);
 
-				string _json = ForceTimerModel.ToJSON (forceTimerTmp);
-				Dictionary<string, string> requestParameters = new Dictionary<string, string> ();
-				requestParameters.Add ("set", _json);
-				LogicDataTunnelProtocol requestMessage = new LogicDataTunnelProtocol 
-					(
-						ELogicDataTunnelPluginType.TimerCalendar,
-						ELogicDataTunnelCommandType.Request,
-						msUtility.InstanceID (),
-						LogicDataTunnelProtocol.EVELogicID,
-						_pulseNode.reference,
-						requestParameters
-					);
+					string _json = ForceTimerModel.ToJSON (forceTimerTmp);
+					Dictionary<string, string> requestParameters = new Dictionary<string, string> ();
+					requestParameters.Add ("set", _json);
+					LogicDataTunnelProtocol requestMessage = new LogicDataTunnelProtocol 
+						(
+							ELogicDataTunnelPluginType.TimerCalendar,
+							ELogicDataTunnelCommandType.Request,
+							msUtility.InstanceID (),
+							LogicDataTunnelProtocol.EVELogicID,
+							_pulseNode.reference,
+							requestParameters
+						);
 				
-				msUtility.logicDataTunnelManager ().SendMessage (requestMessage);
+					msUtility.logicDataTunnelManager ().SendMessage (requestMessage);
+				}
 
 
 				UnityEngine.GameObject.Destroy (_forceTimerGfx.item.gameObject);
@@ -253,6 +255,8 @@ public class pulseMVController : IBaseMVController
 				row.Update ();
 			};
 
+			// Back merges into the list of this editor's own reply only.
+			forceTimerTmp = null;
 			// Subscribe before sending "get", so the reply cannot arrive before the handler is
 			// attached.
 			_pulseNode.scene.logicDataTunnel.onValueChangeCallback += this.onTimerCalendarLogicDataMessage;
@@ -293,25 +297,27 @@ public class pulseMVController : IBaseMVController
 
 			_forceTimerGfx.onBackCallback = delegate(syvelinIGui3dEveForceTimerProController sender) 
 			{
-				forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference); 
+				if (forceTimerTmp != null) {
+					forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference); 
 
-				List<ForceTimerModel> rows = sender.GetData ();
-				forceTimerTmp.AddRange (rows);
+					List<ForceTimerModel> rows = sender.GetData ();
+					forceTimerTmp.AddRange (rows);
 
-				string _json = ForceTimerModel.ToJSON (forceTimerTmp);
-				Dictionary<string, string> requestParameters = new Dictionary<string, string> ();
-				requestParameters.Add ("set", _json);
-				LogicDataTunnelProtocol requestMessage = new LogicDataTunnelProtocol 
-					(
-						ELogicDataTunnelPluginType.ForceTimer,
-						ELogicDataTunnelCommandType.Request,
-						msUtility.InstanceID (),
-						LogicDataTunnelProtocol.EVELogicID,
-						_pulseNode.reference,
-						requestParameters
-					);
+					string _json = ForceTimerModel.ToJSON (forceTimerTmp);
+					Dictionary<string, string> requestParameters = new Dictionary<string, string> ();
+					requestParameters.Add ("set", _json);
+					LogicDataTunnelProtocol requestMessage = new LogicDataTunnelProtocol 
+						(
+							ELogicDataTunnelPluginType.ForceTimer,
+							ELogicDataTunnelCommandType.Request,
+							msUtility.InstanceID (),
+							LogicDataTunnelProtocol.EVELogicID,
+							_pulseNode.reference,
+							requestParameters
+						);
 
-					msUtility.logicDataTunnelManager ().SendMessage (requestMessage);
+						msUtility.logicDataTunnelManager ().SendMessage (requestMessage);
+				}
 
 
 				UnityEngine.GameObject.Destroy (_forceTimerGfx.item.gameObject);
@@ -331,6 +337,8 @@ public class pulseMVController : IBaseMVController
 				row.Update ();
 			};
 
+			// Back merges into the list of this editor's own reply only.
+			forceTimerTmp = null;
 			_pulseNode.scene.logicDataTunnel.onValueChangeCallback += this.onForceTimerLogicDataMessage;
 
 			Dictionary<string, string> requestKeyValues = new Dictionary<string, string> ();
@@ -643,6 +651,7 @@ public class pulseMVController : IBaseMVController
 		case EEditMode.Favorites:
 			{
 				// The confirm bar marks the row as added to the favourites.
+				if (_msSceneController == null) break;
 				_msSceneController.AddFavoriteToCurrentNode (_pulseNode);
 				_pulseGfx.baseItemRow.isConfirmActionBarVisible = true;
 			}

@@ -562,8 +562,8 @@ public class seekerMVController : IBaseMVController
                 }
                 break;
             case EEditMode.Favorites:
-                // Needs a scene controller. Without one this call throws, unlike the guarded uses
-                // elsewhere.
+                // Without a scene controller there is no favourites node to add to.
+                if (_msSceneController == null) break;
                 _msSceneController.AddFavoriteToCurrentNode(_seekerNode);
                 // Shows the confirm bar right away. onChangeEditMode recomputes it from the
                 // favourite list on the next mode change.
@@ -603,20 +603,23 @@ public class seekerMVController : IBaseMVController
                         // Drops this component's old entries from the shared list before adding
                         // the screen's entries, so nothing is duplicated. Entries of other
                         // components are sent back unchanged.
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                        List<ForceTimerModel> list = sender.GetData();
-                        forceTimerTmp.AddRange(list);
+                            List<ForceTimerModel> list = sender.GetData();
+                            forceTimerTmp.AddRange(list);
 
-                        string json = ForceTimerModel.ToJSON(forceTimerTmp);
+                            string json = ForceTimerModel.ToJSON(forceTimerTmp);
                         
-                        var parm = new Dictionary<string, string>();
-                        parm.Add("set", json);
-                        var data = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
-                            ELogicDataTunnelCommandType.Request,
-                            msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID,
-                            _seekerNode.reference, parm);
-                    msUtility.logicDataTunnelManager().SendMessage(data);
+                            var parm = new Dictionary<string, string>();
+                            parm.Add("set", json);
+                            var data = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
+                                ELogicDataTunnelCommandType.Request,
+                                msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID,
+                                _seekerNode.reference, parm);
+                        msUtility.logicDataTunnelManager().SendMessage(data);
+                        }
 
 
 
@@ -642,6 +645,8 @@ public class seekerMVController : IBaseMVController
 
 
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     // Subscribed before the "get" request, so that the response cannot arrive
                     // unheard.
                     _seekerNode.scene.logicDataTunnel.onValueChangeCallback += onForceTimerLogicDataMessage;
@@ -690,20 +695,23 @@ public class seekerMVController : IBaseMVController
 
                         // Same merge as the force timer: replace only this component's entries,
                         // then send the full list under the TimerCalendar plugin.
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                        List<ForceTimerModel> list = sender.GetData();
-                        forceTimerTmp.AddRange(list);
+                            List<ForceTimerModel> list = sender.GetData();
+                            forceTimerTmp.AddRange(list);
 
-                        var json = ForceTimerModel.ToJSON(forceTimerTmp);
+                            var json = ForceTimerModel.ToJSON(forceTimerTmp);
                         
-                        var parm = new Dictionary<string, string>();
-                        parm.Add("set", json);
-                        var data = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
-                            ELogicDataTunnelCommandType.Request,
-                            msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID,
-                            _seekerNode.reference, parm);
-                    msUtility.logicDataTunnelManager().SendMessage(data);
+                            var parm = new Dictionary<string, string>();
+                            parm.Add("set", json);
+                            var data = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
+                                ELogicDataTunnelCommandType.Request,
+                                msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID,
+                                _seekerNode.reference, parm);
+                        msUtility.logicDataTunnelManager().SendMessage(data);
+                        }
 
 
 
@@ -725,6 +733,8 @@ public class seekerMVController : IBaseMVController
                     };
 
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     _seekerNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;
 
                     {

@@ -531,6 +531,7 @@ public class shutterMVController : IBaseMVController
 				
 			case EEditMode.Favorites:
 				{
+					if (_msSceneController == null) break;
 					_msSceneController.AddFavoriteToCurrentNode(_shutterNode);
 					_shutterGfx.baseItemRow.isConfirmActionBarVisible = true;
 				}
@@ -564,17 +565,20 @@ public class shutterMVController : IBaseMVController
                         // rows are appended, so rows for other components received earlier are
                         // sent back unchanged in the "set" payload. Without the removal, every
                         // save would duplicate this shutter's rows.
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                        List<ForceTimerModel> receivedData = sender.GetData();
-                        forceTimerTmp.AddRange(receivedData);
+                            List<ForceTimerModel> receivedData = sender.GetData();
+                            forceTimerTmp.AddRange(receivedData);
 
-                        string data = ForceTimerModel.ToJSON(forceTimerTmp);
+                            string data = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                        Dictionary<string, string> jsonObj = new Dictionary<string, string>();
-                        jsonObj.Add("set", data);
-                        LogicDataTunnelProtocol eve = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _shutterNode.reference, jsonObj);
-                        msUtility.logicDataTunnelManager().SendMessage(eve);
+                            Dictionary<string, string> jsonObj = new Dictionary<string, string>();
+                            jsonObj.Add("set", data);
+                            LogicDataTunnelProtocol eve = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _shutterNode.reference, jsonObj);
+                            msUtility.logicDataTunnelManager().SendMessage(eve);
+                        }
 
                         GameObject.Destroy(_forceTimerGfx.item.gameObject);
                         _forceTimerGfx = null;
@@ -601,6 +605,8 @@ public class shutterMVController : IBaseMVController
                         row.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     // Subscribes before the "get" request for the same reason; the Back handler
                     // and Destroy unsubscribe.
                     _shutterNode.scene.logicDataTunnel.onValueChangeCallback += onForceTimerLogicDataMessage;
@@ -637,17 +643,20 @@ public class shutterMVController : IBaseMVController
                         // Same merge as the forced-timer save: this shutter's entries are replaced
                         // by the screen's rows while other components' entries are kept in the
                         // full list that is sent.
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                        List<ForceTimerModel> receivedData = sender.GetData();
-                        forceTimerTmp.AddRange(receivedData);
+                            List<ForceTimerModel> receivedData = sender.GetData();
+                            forceTimerTmp.AddRange(receivedData);
 
-                        string data = ForceTimerModel.ToJSON(forceTimerTmp);
+                            string data = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                        Dictionary<string, string> jsonObj = new Dictionary<string, string>();
-                        jsonObj.Add("set", data);
-                        LogicDataTunnelProtocol eve = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _shutterNode.reference, jsonObj);
-                        msUtility.logicDataTunnelManager().SendMessage(eve);
+                            Dictionary<string, string> jsonObj = new Dictionary<string, string>();
+                            jsonObj.Add("set", data);
+                            LogicDataTunnelProtocol eve = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _shutterNode.reference, jsonObj);
+                            msUtility.logicDataTunnelManager().SendMessage(eve);
+                        }
 
                         GameObject.Destroy(_forceTimerGfx.item.gameObject);
                         _forceTimerGfx = null;
@@ -674,6 +683,8 @@ public class shutterMVController : IBaseMVController
                         row.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     // Subscribes before sending the calendar "get" request; the Back handler and
                     // Destroy unsubscribe.
                     _shutterNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;

@@ -240,9 +240,9 @@ public class sliderMVController: IBaseMVController
                                     syvelinIGui3dEveEventSummaryProController summary = sender.AddEvent(eve.daysMask, eve.hour, eve.minutes, eve.mode, (eve.daysMask & 128) == 128 ? false : true);
 
                                     sender.SetEventUserData(summary, eve);
-                                    // Event values are stored as normalised strings; float.Parse
-                                    // uses the current culture and throws on text it cannot read.
-                                    float value = float.Parse(eve.value);
+                                    // Event values are stored as normalised strings with a decimal
+                                    // point; float.Parse throws on text it cannot read.
+                                    float value = float.Parse(eve.value, CultureInfo.InvariantCulture);
                                     syvelinIGui3dEveRowSliderProController slider = CloneComponent();
                                     // Same mapping as Lerp: min - v*(min - max) equals min +
                                     // v*(max - min). Example: min 0, max 100, v 0.4 gives 40.
@@ -360,7 +360,7 @@ public class sliderMVController: IBaseMVController
                                     byte m = eve.minutes;
                                     byte d = eve.daysMask;
                                     timer.RemoveEvent(eve);
-                                    string value = syvelinMathUtility.NormalizedValueInRange(float.Parse(summary.GetValue()), _sliderNode.min, _sliderNode.max).ToString();
+                                    string value = syvelinMathUtility.NormalizedValueInRange(float.Parse(summary.GetValue(), CultureInfo.InvariantCulture), _sliderNode.min, _sliderNode.max).ToString(CultureInfo.InvariantCulture);
                                     Debug.Log(value);
                                     syvelin.Eden.SceneWeekTimer.Event newEve = timer.AddEvent(h, m, 0, (byte)d, summary.mode, value);
                                     sender.SetEventUserData(summary, newEve);
@@ -554,6 +554,7 @@ public class sliderMVController: IBaseMVController
                 }
             case (EEditMode.Favorites):
                 {
+                    if (_msSceneController == null) break;
                     _msSceneController.AddFavoriteToCurrentNode(_sliderNode);
                     // Shows the confirm bar as marking this row as a favourite.
                     _sliderGfx.baseItemRow.isConfirmActionBarVisible = true;
@@ -594,25 +595,28 @@ public class sliderMVController: IBaseMVController
                     {
                         //chiudi
                         // salva se qualcosa è cambiato prima di chiudere
-                        forceTimerTmp.RemoveAll(x =>
+                        if (forceTimerTmp != null)
                         {
-                            return x.ComponentID == nodeBase.reference;
-                        });
-                        List<ForceTimerModel> list = sender.GetData();
-                        forceTimerTmp.AddRange(list);
+                            forceTimerTmp.RemoveAll(x =>
+                            {
+                                return x.ComponentID == nodeBase.reference;
+                            });
+                            List<ForceTimerModel> list = sender.GetData();
+                            forceTimerTmp.AddRange(list);
 
-                        string value = ForceTimerModel.ToJSON(forceTimerTmp);
+                            string value = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                        Dictionary<string, string> param = new Dictionary<string, string>();
-                        param.Add("set", value);
+                            Dictionary<string, string> param = new Dictionary<string, string>();
+                            param.Add("set", value);
 
-                        LogicDataTunnelProtocol msgOut = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
-                                                                                                             ELogicDataTunnelCommandType.Request,
-                                                                                                             msUtility.InstanceID(),
-                                                                                                             LogicDataTunnelProtocol.EVELogicID,
-                                                                                                             _sliderNode.reference,
-                                                                                                             param);
-                        msUtility.logicDataTunnelManager().SendMessage(msgOut);
+                            LogicDataTunnelProtocol msgOut = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
+                                                                                                                 ELogicDataTunnelCommandType.Request,
+                                                                                                                 msUtility.InstanceID(),
+                                                                                                                 LogicDataTunnelProtocol.EVELogicID,
+                                                                                                                 _sliderNode.reference,
+                                                                                                                 param);
+                            msUtility.logicDataTunnelManager().SendMessage(msgOut);
+                        }
 
                         // The panel is destroyed right after sending; the response to set is not
                         // awaited here.
@@ -632,6 +636,8 @@ public class sliderMVController: IBaseMVController
                         row.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     //ascolto messaggi
                     _sliderNode.scene.logicDataTunnel.onValueChangeCallback += onForceTimerLogicDataMessage;
                     Dictionary<string, string> param2 = new Dictionary<string, string>();
@@ -679,25 +685,28 @@ public class sliderMVController: IBaseMVController
                     {
                         //chiudi
                         // salva se qualcosa è cambiato prima di chiudere
-                        forceTimerTmp.RemoveAll(x =>
+                        if (forceTimerTmp != null)
                         {
-                            return x.ComponentID == nodeBase.reference;
-                        });
-                        List<ForceTimerModel> list = sender.GetData();
-                        forceTimerTmp.AddRange(list);
+                            forceTimerTmp.RemoveAll(x =>
+                            {
+                                return x.ComponentID == nodeBase.reference;
+                            });
+                            List<ForceTimerModel> list = sender.GetData();
+                            forceTimerTmp.AddRange(list);
 
-                        string value = ForceTimerModel.ToJSON(forceTimerTmp);
+                            string value = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                        Dictionary<string, string> param = new Dictionary<string, string>();
-                        param.Add("set", value);
+                            Dictionary<string, string> param = new Dictionary<string, string>();
+                            param.Add("set", value);
 
-                        LogicDataTunnelProtocol msgOut = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
-                                                                                                             ELogicDataTunnelCommandType.Request,
-                                                                                                             msUtility.InstanceID(),
-                                                                                                             LogicDataTunnelProtocol.EVELogicID,
-                                                                                                             _sliderNode.reference,
-                                                                                                             param);
-                        msUtility.logicDataTunnelManager().SendMessage(msgOut);
+                            LogicDataTunnelProtocol msgOut = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
+                                                                                                                 ELogicDataTunnelCommandType.Request,
+                                                                                                                 msUtility.InstanceID(),
+                                                                                                                 LogicDataTunnelProtocol.EVELogicID,
+                                                                                                                 _sliderNode.reference,
+                                                                                                                 param);
+                            msUtility.logicDataTunnelManager().SendMessage(msgOut);
+                        }
 
                         GameObject.Destroy(_forceTimerGfx.item.gameObject);
                         _forceTimerGfx = null;
@@ -715,6 +724,8 @@ public class sliderMVController: IBaseMVController
                         row.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     //ascolto messaggi
                     _sliderNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;
                     Dictionary<string, string> param2 = new Dictionary<string, string>();
@@ -927,7 +938,7 @@ public class sliderMVController: IBaseMVController
                                 // When parsing fails the slider keeps the value copied in
                                 // CloneComponent.
                                 float value = float.MinValue;
-                                if (float.TryParse(row.Value, out value))
+                                if (float.TryParse(row.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 {
                                     slider.SetValue(value);
                                 }
@@ -977,7 +988,7 @@ public class sliderMVController: IBaseMVController
 
                                 syvelinIGui3dEveRowSliderProController slider = CloneComponent();
                                 float value = float.MinValue;
-                                if (float.TryParse(row.Value, out value))
+                                if (float.TryParse(row.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 {
                                     slider.SetValue(value);
                                 }

@@ -633,16 +633,19 @@ public class switchMVController : IBaseMVController
                     _forceTimerGfx.onBackCallback = delegate (syvelinIGui3dEveForceTimerProController sender)
                     {
                         // remove to blrobject
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
-                        List<ForceTimerModel> changes = sender.GetData();
-                        forceTimerTmp.AddRange(changes);
-                        string json = ForceTimerModel.ToJSON(forceTimerTmp);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                            List<ForceTimerModel> changes = sender.GetData();
+                            forceTimerTmp.AddRange(changes);
+                            string json = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                        // notify to server the data
-                        Dictionary<string, string> setTable = new Dictionary<string, string>();
-                        setTable.Add("set", json);
-                        LogicDataTunnelProtocol setMessage = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _switchNode.reference, setTable);
-                        msUtility.logicDataTunnelManager().SendMessage(setMessage);
+                            // notify to server the data
+                            Dictionary<string, string> setTable = new Dictionary<string, string>();
+                            setTable.Add("set", json);
+                            LogicDataTunnelProtocol setMessage = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _switchNode.reference, setTable);
+                            msUtility.logicDataTunnelManager().SendMessage(setMessage);
+                        }
 
                         // destroy the gui controller
                         UnityEngine.Object.Destroy(_forceTimerGfx.item.gameObject);
@@ -663,6 +666,8 @@ public class switchMVController : IBaseMVController
                         row.Update();
                     };
                     
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     // Subscribed before the "get" request goes out.
                     _switchNode.scene.logicDataTunnel.onValueChangeCallback += onForceTimerLogicDataMessage;
 
@@ -704,16 +709,19 @@ public class switchMVController : IBaseMVController
                     _forceTimerGfx.onBackCallback = delegate (syvelinIGui3dEveForceTimerProController sender)
                     {
                         // remove to blrobject
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
-                        List<ForceTimerModel> changes = sender.GetData();
-                        forceTimerTmp.AddRange(changes);
-                        string json = ForceTimerModel.ToJSON(forceTimerTmp);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                            List<ForceTimerModel> changes = sender.GetData();
+                            forceTimerTmp.AddRange(changes);
+                            string json = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                        // notify to server the data
-                        Dictionary<string, string> setTable = new Dictionary<string, string>();
-                        setTable.Add("set", json);
-                        LogicDataTunnelProtocol setMessage = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _switchNode.reference, setTable);
-                        msUtility.logicDataTunnelManager().SendMessage(setMessage);
+                            // notify to server the data
+                            Dictionary<string, string> setTable = new Dictionary<string, string>();
+                            setTable.Add("set", json);
+                            LogicDataTunnelProtocol setMessage = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(), LogicDataTunnelProtocol.EVELogicID, _switchNode.reference, setTable);
+                            msUtility.logicDataTunnelManager().SendMessage(setMessage);
+                        }
 
                         // destroy the gui controller
                         UnityEngine.Object.Destroy(_forceTimerGfx.item.gameObject);
@@ -730,6 +738,8 @@ public class switchMVController : IBaseMVController
                         row.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     _switchNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;
 
                     Dictionary<string, string> table = new Dictionary<string, string>();
@@ -745,6 +755,7 @@ public class switchMVController : IBaseMVController
             case EEditMode.Favorites:
                 // The row's confirm bar marks it as added. onChangeEditMode resets the bar on
                 // every mode change.
+                if (_msSceneController == null) break;
                 _msSceneController.AddFavoriteToCurrentNode(_switchNode);
                 _switchGfx.baseItemRow.isConfirmActionBarVisible = true;
                 break;

@@ -320,10 +320,9 @@ public class thermostatMVController : IBaseMVController
                                     // remove, edit, value and state handlers read it back to find
                                     // which event to replace.
                                     sender.SetEventUserData(sum, ev);
-                                    // The event value is stored as a string and parsed with the
-                                    // current culture. A value written with a different decimal
-                                    // separator, or an empty one, throws here.
-                                    double currentValue = double.Parse(ev.value);
+                                    // The event value is stored as a string with a decimal point,
+                                    // whatever the device's culture. An empty one throws here.
+                                    double currentValue = double.Parse(ev.value, CultureInfo.InvariantCulture);
                                     var timerTmp = CloneComponent();
                                     timerTmp.SetValue(currentValue);
                                     sum.AddComponent(timerTmp);
@@ -600,8 +599,9 @@ public class thermostatMVController : IBaseMVController
                 break;
             case EEditMode.Favorites:
                 {
-                    // Adding to favourites assumes a scene controller was passed in. The confirm
-                    // bar then marks this row as added.
+                    // Without a scene controller there is no favourites node to add to. The
+                    // confirm bar marks this row as added.
+                    if (_msSceneController == null) break;
                     _msSceneController.AddFavoriteToCurrentNode(_thermostatNode);
                     _thermostatGfx.baseItemRow.isConfirmActionBarVisible = true;
                 }
@@ -633,22 +633,25 @@ public class thermostatMVController : IBaseMVController
                         // This node's old entries are removed from the shared list before its
                         // edited rows are appended. The "set" then carries every component's
                         // overrides, not only this one's, so other entries are not overwritten.
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                        List<ForceTimerModel> set = sender.GetData();
-                        forceTimerTmp.AddRange(set);
-                        // The whole list is sent when the screen closes. No edits are sent while
-                        // it is still open.
-                        string data = ForceTimerModel.ToJSON(forceTimerTmp);
-                        Dictionary<string, string> parameters = new Dictionary<string, string>();
-                        parameters.Add("set", data);
-                        LogicDataTunnelProtocol protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
-                                                                                       ELogicDataTunnelCommandType.Request,
-                                                                                       msUtility.InstanceID(),
-                                                                                       LogicDataTunnelProtocol.EVELogicID,
-                                                                                       _thermostatNode.reference,
-                                                                                       parameters);
-                        msUtility.logicDataTunnelManager().SendMessage(protocol);
+                            List<ForceTimerModel> set = sender.GetData();
+                            forceTimerTmp.AddRange(set);
+                            // The whole list is sent when the screen closes. No edits are sent while
+                            // it is still open.
+                            string data = ForceTimerModel.ToJSON(forceTimerTmp);
+                            Dictionary<string, string> parameters = new Dictionary<string, string>();
+                            parameters.Add("set", data);
+                            LogicDataTunnelProtocol protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer,
+                                                                                           ELogicDataTunnelCommandType.Request,
+                                                                                           msUtility.InstanceID(),
+                                                                                           LogicDataTunnelProtocol.EVELogicID,
+                                                                                           _thermostatNode.reference,
+                                                                                           parameters);
+                            msUtility.logicDataTunnelManager().SendMessage(protocol);
+                        }
                         // The overlay is destroyed and the reply listener removed only after the
                         // set request is sent.
                         UnityEngine.Object.Destroy(_forceTimerGfx.item.gameObject);
@@ -667,6 +670,8 @@ public class thermostatMVController : IBaseMVController
                         force.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     // The listener is attached before the "get" request, as on the timer screen.
                     // The reply replaces forceTimerTmp, so back-navigation merges into the latest
                     // list.
@@ -708,20 +713,23 @@ public class thermostatMVController : IBaseMVController
                     _forceTimerGfx.label = _thermostatGfx.baseItemRow.label;
                     _forceTimerGfx.onBackCallback = (sender) =>
                     {
-                        forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                        if (forceTimerTmp != null)
+                        {
+                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
 
-                        List<ForceTimerModel> set = sender.GetData();
-                        forceTimerTmp.AddRange(set);
-                        string data = ForceTimerModel.ToJSON(forceTimerTmp);
-                        Dictionary<string, string> parameters = new Dictionary<string, string>();
-                        parameters.Add("set", data);
-                        LogicDataTunnelProtocol protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
-                                                                                       ELogicDataTunnelCommandType.Request,
-                                                                                       msUtility.InstanceID(),
-                                                                                       LogicDataTunnelProtocol.EVELogicID,
-                                                                                       _thermostatNode.reference,
-                                                                                       parameters);
-                        msUtility.logicDataTunnelManager().SendMessage(protocol);
+                            List<ForceTimerModel> set = sender.GetData();
+                            forceTimerTmp.AddRange(set);
+                            string data = ForceTimerModel.ToJSON(forceTimerTmp);
+                            Dictionary<string, string> parameters = new Dictionary<string, string>();
+                            parameters.Add("set", data);
+                            LogicDataTunnelProtocol protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar,
+                                                                                           ELogicDataTunnelCommandType.Request,
+                                                                                           msUtility.InstanceID(),
+                                                                                           LogicDataTunnelProtocol.EVELogicID,
+                                                                                           _thermostatNode.reference,
+                                                                                           parameters);
+                            msUtility.logicDataTunnelManager().SendMessage(protocol);
+                        }
                         UnityEngine.Object.Destroy(_forceTimerGfx.item.gameObject);
                         _forceTimerGfx = null;
                         _thermostatNode.scene.logicDataTunnel.onValueChangeCallback -= onTimerCalendarLogicDataMessage;
@@ -737,6 +745,8 @@ public class thermostatMVController : IBaseMVController
                         force.Update();
                     };
 
+                    // Back merges into the list of this editor's own reply only.
+                    forceTimerTmp = null;
                     _thermostatNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;
                     Dictionary<string, string> dictionary = new Dictionary<string, string>();
                     dictionary.Add("get", "");
@@ -984,7 +994,7 @@ public class thermostatMVController : IBaseMVController
                                                 // When a value fails to parse, the tuner keeps the
                                                 // row's current value from CloneComponent.
                                                 float v = float.MinValue;
-                                                if (float.TryParse(item.Value, out v))
+                                                if (float.TryParse(item.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                                                 {
                                                     myTuner.SetValue(v);
                                                 }
@@ -1038,7 +1048,7 @@ public class thermostatMVController : IBaseMVController
                                                 syvelinIGui3dEveRowTunerProController myTuner = CloneComponent();
 
                                                 float v = float.MinValue;
-                                                if (float.TryParse(item.Value, out v))
+                                                if (float.TryParse(item.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                                                 {
                                                     myTuner.SetValue(v);
                                                 }

@@ -264,7 +264,7 @@ public class tunerMVController : IBaseMVController
                                     // The bit tested here is the same one the edit, state and mode
                                     // handlers set when the event is enabled, so a set bit shows
                                     // the event as enabled and a clear bit shows it as disabled.
-                                    double dValue = double.Parse(oTimerEvent.value);
+                                    double dValue = double.Parse(oTimerEvent.value, CultureInfo.InvariantCulture);
                                     // Each listed event gets its own copy of the tuner, with the
                                     // same range, step and unit, to show and edit its value.
                                     var component = CloneComponent();
@@ -581,6 +581,7 @@ public class tunerMVController : IBaseMVController
 
             case EEditMode.Favorites:
                 {
+                    if (_msSceneController == null) break;
                     _msSceneController.AddFavoriteToCurrentNode(_tunerNode);
                     // The confirm bar shows that this node was added to the favourites.
                     _tunerGfx.baseItemRow.isConfirmActionBarVisible = true;
@@ -621,17 +622,20 @@ public class tunerMVController : IBaseMVController
                             // last "get". Only this component's rows are replaced with what the
                             // panel now shows, so the "set" sends back the full list and the other
                             // components' entries are kept.
-                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
-                            var added = sender.GetData();
-                            forceTimerTmp.AddRange(added);
-                            string json = ForceTimerModel.ToJSON(forceTimerTmp);
+                            if (forceTimerTmp != null)
+                            {
+                                forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                                var added = sender.GetData();
+                                forceTimerTmp.AddRange(added);
+                                string json = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                            Dictionary<string, string> parameters = new Dictionary<string, string>();
-                            parameters.Add("set", json);
+                                Dictionary<string, string> parameters = new Dictionary<string, string>();
+                                parameters.Add("set", json);
 
-                            var protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(),
-                                LogicDataTunnelProtocol.EVELogicID, _tunerNode.reference, parameters);
-                            msUtility.logicDataTunnelManager().SendMessage(protocol);
+                                var protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.ForceTimer, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(),
+                                    LogicDataTunnelProtocol.EVELogicID, _tunerNode.reference, parameters);
+                                msUtility.logicDataTunnelManager().SendMessage(protocol);
+                            }
 
                             // The panel is destroyed and the handler dropped only after "set" has
                             // been sent. A reply that arrives later is not shown.
@@ -650,6 +654,8 @@ public class tunerMVController : IBaseMVController
                             newItem.AddComponent(component, nodeBase.reference);
                             newItem.Update();
                         });
+                        // Back merges into the list of this editor's own reply only.
+                        forceTimerTmp = null;
                         // The handler is subscribed before "get" is sent so the reply is caught.
                         // It is removed in the back handler or in Destroy.
                         _tunerNode.scene.logicDataTunnel.onValueChangeCallback += onForceTimerLogicDataMessage;
@@ -664,17 +670,20 @@ public class tunerMVController : IBaseMVController
                         {
                             // Same merge as the ForceTimer branch. This component's rows are
                             // swapped in and all other components' rows are sent back unchanged.
-                            forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
-                            var added = sender.GetData();
-                            forceTimerTmp.AddRange(added);
-                            string json = ForceTimerModel.ToJSON(forceTimerTmp);
+                            if (forceTimerTmp != null)
+                            {
+                                forceTimerTmp.RemoveAll(x => x.ComponentID == nodeBase.reference);
+                                var added = sender.GetData();
+                                forceTimerTmp.AddRange(added);
+                                string json = ForceTimerModel.ToJSON(forceTimerTmp);
 
-                            Dictionary<string, string> parameters = new Dictionary<string, string>();
-                            parameters.Add("set", json);
+                                Dictionary<string, string> parameters = new Dictionary<string, string>();
+                                parameters.Add("set", json);
 
-                            var protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(),
-                                LogicDataTunnelProtocol.EVELogicID, _tunerNode.reference, parameters);
-                            msUtility.logicDataTunnelManager().SendMessage(protocol);
+                                var protocol = new LogicDataTunnelProtocol(ELogicDataTunnelPluginType.TimerCalendar, ELogicDataTunnelCommandType.Request, msUtility.InstanceID(),
+                                    LogicDataTunnelProtocol.EVELogicID, _tunerNode.reference, parameters);
+                                msUtility.logicDataTunnelManager().SendMessage(protocol);
+                            }
 
                             // The same order applies as in ForceTimer mode: send first, then tear
                             // down and unsubscribe.
@@ -690,6 +699,8 @@ public class tunerMVController : IBaseMVController
                             newItem.AddComponent(component, nodeBase.reference);
                             newItem.Update();
                         });
+                        // Back merges into the list of this editor's own reply only.
+                        forceTimerTmp = null;
                         // The handler is subscribed before "get" is sent. It is removed in the
                         // back handler or in Destroy.
                         _tunerNode.scene.logicDataTunnel.onValueChangeCallback += onTimerCalendarLogicDataMessage;
@@ -922,7 +933,7 @@ public class tunerMVController : IBaseMVController
                                         float value;
                                         // If the row value is not a number, the clone keeps the
                                         // live tuner value.
-                                        if (float.TryParse(row.Value, out value))
+                                        if (float.TryParse(row.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                         {
                                             component.SetValue(value);
                                         }
@@ -977,7 +988,7 @@ public class tunerMVController : IBaseMVController
 
                                         var component = CloneComponent();
                                         float value;
-                                        if (float.TryParse(row.Value, out value))
+                                        if (float.TryParse(row.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                         {
                                             component.SetValue(value);
                                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using syvelin.Eden;
 using syvelin.Eden.SceneGraph;
@@ -72,6 +73,14 @@ public static class Editors
             home.Click(EEditMode.Timer);
             home.Frame();
             Assert.Equal(new[] { day }, Home.Panel<syvelinGui3dEveTimerProController>().selectedDateInCalendar);
+
+            // A rebuild with the panel open releases it; the old row answers no tunnel reply.
+            panel = Home.Panel<syvelinGui3dEveTimerProController>();
+            panel.onBackCallback(panel);
+            home.Click(EEditMode.Timer);
+            home.view.RefreshCurrentNode();
+            home.Frame();
+            Assert.Null(Home.Panel<syvelinGui3dEveTimerProController>());
         }
     }
 
@@ -95,6 +104,13 @@ public static class Editors
         {
             ForceTimerModel other = new ForceTimerModel { ComponentID = "other", Value = "1" };
             home.Send(plugin, "other", "set", ForceTimerModel.ToJSON(new List<ForceTimerModel> { other }));
+            home.Frame();
+            // Back before the reply has no list to merge into, so it sends no "set".
+            home.Click(mode);
+            Home.Panel<syvelinGui3dEveForceTimerProController>().onBackCallback(Home.Panel<syvelinGui3dEveForceTimerProController>());
+            Assert.True(home.Sent().parameters.ContainsKey("get"));
+            home.Frame();
+
             home.Click(mode);
             Assert.Equal(plugin, home.Sent().plugin);
             Assert.True(home.Sent().parameters.ContainsKey("get"));
@@ -119,6 +135,11 @@ public static class Editors
             Assert.Equal(listedValue, row.component.ValueText());
             panel.onBackCallback(panel);
             Assert.Equal(new[] { "other", node.reference }, ForceTimerModel.FromJSON(home.Sent().parameters["set"]).Select(m => m.ComponentID));
+
+            // Nor does the other editor's Back before its own reply, with this editor's list.
+            home.Click(mode == EEditMode.ForceTimer ? EEditMode.TimerCalendar : EEditMode.ForceTimer);
+            Home.Panel<syvelinGui3dEveForceTimerProController>().onBackCallback(Home.Panel<syvelinGui3dEveForceTimerProController>());
+            Assert.True(home.Sent().parameters.ContainsKey("get"));
         }
     }
 
@@ -136,8 +157,11 @@ public static class Editors
         }
     }
 
-    /// <summary>Favourites: a click adds the node; the mode shows the bar on rows already added.</summary>
-    public static void Favorites(Base node)
+    /// <summary>
+    /// Favourites: a click adds the node; the mode shows the bar on rows already added. A row
+    /// controller made without the scene view has no favourites node: its click adds nothing.
+    /// </summary>
+    public static void Favorites(Base node, Func<Base, Home, IBaseMVController> withoutView)
     {
         using (Home home = new Home(node))
         {
@@ -149,6 +173,51 @@ public static class Editors
             Assert.False(bar.isConfirmActionBarVisible);
             msUtility.editMode = EEditMode.Favorites;
             Assert.True(bar.isConfirmActionBarVisible);
+
+            IBaseMVController alone = withoutView(node, home);
+            alone.baseGfx.onClickComponentCallback();
+            Assert.False(alone.baseGfx.baseItemRow.isConfirmActionBarVisible);
+            alone.Destroy();
+        }
+    }
+
+    /// <summary>
+    /// A device whose culture writes a decimal comma still reads a stored value with a decimal
+    /// point, in a week-timer event and in a forced value, and stores an edited event the same way.
+    /// </summary>
+    public static void DecimalPointInACommaCulture(Base node, string stored, Func<syvelinGui3dRowProController, double> value, double week, double forced)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        SceneWeekTimer timer = new SceneWeekTimer(node, "Week");
+        timer.AddEvent(7, 30, 0, 0xFF, 0, stored);
+        node.GetTimers().Add(timer);
+        try
+        {
+            using (Home home = new Home(node))
+            {
+                home.Click(EEditMode.Timer);
+                syvelinGui3dEveTimerProController panel = Home.Panel<syvelinGui3dEveTimerProController>();
+                Assert.Equal(week, value(Summary(panel, 7).component));
+                panel.onEventEditValueCallback(panel, Summary(panel, 7));
+                home.Frame();
+                Assert.Equal(stored, Event(node, 7).value);
+                panel.onBackCallback(panel);
+
+                ForceTimerModel row = new ForceTimerModel { ComponentID = node.reference, Value = stored };
+                home.Send(ELogicDataTunnelPluginType.ForceTimer, node.reference, "set", ForceTimerModel.ToJSON(new List<ForceTimerModel> { row }));
+                home.Frame();
+                home.Click(EEditMode.ForceTimer);
+                home.Frame();
+                Assert.Equal(forced, value(Assert.Single(Home.Panel<syvelinGui3dEveForceTimerProController>().rows).component));
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
         }
     }
 }

@@ -49,7 +49,7 @@ public class LockTests
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new lockMVController((Lock)node, home.eve, msFactory.CreateLock(node.name)));
 
     [Fact]
     public void PasswordComesFromTheInfoNodeOrFallsBackTo0000()
@@ -58,7 +58,8 @@ public class LockTests
         Lock dynamic = Node();
         dynamic.dynamicPassword = new DynamicPassword { infoValue = info };
         dynamic.passwordRequest = ELockPasswordRequest.Unknown;
-        Lock fallback = new Lock { reference = "fallback", dynamicPassword = new DynamicPassword(), passwordRequest = ELockPasswordRequest.Deactivation };
+        Info later = new Info { reference = "later" };
+        Lock fallback = new Lock { reference = "fallback", dynamicPassword = new DynamicPassword { infoValue = later }, passwordRequest = ELockPasswordRequest.Deactivation };
         using (Home home = new Home(dynamic, fallback))
         {
             syvelinIGui3dEveRowLockProController row = home.Row<syvelinIGui3dEveRowLockProController>();
@@ -71,6 +72,9 @@ public class LockTests
             syvelinIGui3dEveRowLockProController fallbackRow = home.Row<syvelinIGui3dEveRowLockProController>(1);
             Assert.Equal(msUtility.CalculateMD5Hash("0000"), fallbackRow.password);
             Assert.Equal(ELockRequestPasswordMode.Deactivation, fallbackRow.passwordMode);
+            home.eve.Report(later, "c33367");
+            home.Frame();
+            Assert.Equal("c33367", fallbackRow.password);
         }
     }
 }

@@ -46,5 +46,5 @@ public class PulseTests
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new pulseMVController((Pulse)node, home.eve, msFactory.CreatePulse(node.name)));
 }

@@ -71,8 +71,8 @@ public class ScreenTests : IDisposable
         Screen.safeArea = new Rect(0, 120, 1000, 1800);
         Assert.Equal(900, msScreen.AppHeight);
         Assert.Equal(500, msScreen.AppWidth);
-        Assert.Equal(60, msScreen.SafeBarTopSize);
-        Assert.Equal(40, msScreen.SafeBarBottomSize);
+        Assert.Equal(40, msScreen.SafeBarTopSize);
+        Assert.Equal(60, msScreen.SafeBarBottomSize);
 
         SystemInfo.deviceModel = "iPad8,1";
         Assert.Equal(0, msScreen.SafeBarTopSize);

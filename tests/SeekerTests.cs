@@ -65,5 +65,5 @@ public class SeekerTests
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new seekerMVController((Seeker)node, home.eve, msFactory.CreateSeeker(node.name)));
 }

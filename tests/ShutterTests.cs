@@ -69,5 +69,5 @@ public class ShutterTests
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new shutterMVController((Shutter)node, home.eve, msFactory.CreateShutter(node.name)));
 }

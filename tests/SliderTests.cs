@@ -64,8 +64,11 @@ public class SliderTests
     public void TimerCalendar() => Editors.ForceTimer(Node(), EEditMode.TimerCalendar, ELogicDataTunnelPluginType.TimerCalendar, EForceTimerRowStyle.StartDate, "15", "15");
 
     [Fact]
+    public void DecimalPointInACommaCulture() => Editors.DecimalPointInACommaCulture(Node(), "0.5", row => ((syvelinGui3dEveRowSliderProController)row).value, 20, 0.5);
+
+    [Fact]
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new sliderMVController((Slider)node, home.eve, msFactory.CreateSlider(node.name), home.view.resources));
 }

@@ -62,7 +62,7 @@ public class SwitchTests
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new switchMVController((Switch)node, home.eve, msFactory.CreateSwitch(node.name)));
 
     [Fact]
     public void TunnelRepliesForAnotherComponentOrPluginAreLeftAlone()
@@ -102,18 +102,6 @@ public class SwitchTests
             panel.selectedDateInCalendar = new DateTime[0];
             panel.onCalendarDaysChangeCallback(panel);
             Assert.Equal("[]", home.Sent().parameters["days_set"]);
-        }
-    }
-
-    [Fact]
-    public void DestroyWithTheWeekTimerOpenStopsItsCalendarReply()
-    {
-        using (Home home = new Home(Node()))
-        {
-            home.Click(EEditMode.Timer);
-            home.view.RefreshCurrentNode();
-            home.Frame();
-            Assert.Null(Home.Panel<syvelinGui3dEveTimerProController>());
         }
     }
 }

@@ -51,8 +51,11 @@ public class ThermostatTests
     public void TimerCalendar() => Editors.ForceTimer(Node(), EEditMode.TimerCalendar, ELogicDataTunnelPluginType.TimerCalendar, EForceTimerRowStyle.StartDate, "21.5", "21.5");
 
     [Fact]
+    public void DecimalPointInACommaCulture() => Editors.DecimalPointInACommaCulture(Node(), "21.5", row => ((syvelinGui3dEveRowTunerProController)row).GetValue(), 21.5, 21.5);
+
+    [Fact]
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new thermostatMVController((Thermostat)node, home.eve, msFactory.CreateTuner(node.name)));
 }

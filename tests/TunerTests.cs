@@ -49,8 +49,11 @@ public class TunerTests
     public void TimerCalendar() => Editors.ForceTimer(Node(), EEditMode.TimerCalendar, ELogicDataTunnelPluginType.TimerCalendar, EForceTimerRowStyle.StartDate, "4.5", "4.5");
 
     [Fact]
+    public void DecimalPointInACommaCulture() => Editors.DecimalPointInACommaCulture(Node(), "4.5", row => ((syvelinGui3dEveRowTunerProController)row).GetValue(), 4.5, 4.5);
+
+    [Fact]
     public void EditUI() => Editors.EditUI(Node());
 
     [Fact]
-    public void Favorites() => Editors.Favorites(Node());
+    public void Favorites() => Editors.Favorites(Node(), (node, home) => new tunerMVController((Tuner)node, home.eve, msFactory.CreateTuner(node.name)));
 }

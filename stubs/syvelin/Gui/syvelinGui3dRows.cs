@@ -98,7 +98,7 @@ public abstract class syvelinGui3dRowProController : syvelinIGui3dBaseController
         drawnText = baseItemRow.label + ": " + DisplayText();
     }
 
-    /// <summary>The value as a timer event or a forced value stores it.</summary>
+    /// <summary>The value as a timer event or a forced value stores it, with a decimal point.</summary>
     public abstract string ValueText();
 
     protected virtual string DisplayText()
@@ -316,7 +316,7 @@ public class syvelinGui3dEveRowSliderProController : syvelinGui3dRowProControlle
 
     public override string ValueText()
     {
-        return value.ToString();
+        return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     protected override string DisplayText()
@@ -362,7 +362,7 @@ public class syvelinGui3dEveRowTunerProController : syvelinGui3dRowProController
 
     public override string ValueText()
     {
-        return _value.ToString();
+        return _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     protected override string DisplayText()
