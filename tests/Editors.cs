@@ -104,10 +104,10 @@ public static class Editors
         {
             ForceTimerModel other = new ForceTimerModel { ComponentID = "other", Value = "1" };
             home.Send(plugin, "other", "set", ForceTimerModel.ToJSON(new List<ForceTimerModel> { other }));
-            home.Frame();
             // Back before the reply has no list to merge into, so it sends no "set".
             home.Click(mode);
-            Home.Panel<syvelinGui3dEveForceTimerProController>().onBackCallback(Home.Panel<syvelinGui3dEveForceTimerProController>());
+            syvelinGui3dEveForceTimerProController panel = Home.Panel<syvelinGui3dEveForceTimerProController>();
+            panel.onBackCallback(panel);
             Assert.True(home.Sent().parameters.ContainsKey("get"));
             home.Frame();
 
@@ -115,7 +115,7 @@ public static class Editors
             Assert.Equal(plugin, home.Sent().plugin);
             Assert.True(home.Sent().parameters.ContainsKey("get"));
             home.Frame();
-            syvelinGui3dEveForceTimerProController panel = Home.Panel<syvelinGui3dEveForceTimerProController>();
+            panel = Home.Panel<syvelinGui3dEveForceTimerProController>();
             Assert.Empty(panel.rows);
 
             panel.onAddCallback(panel);
@@ -138,7 +138,8 @@ public static class Editors
 
             // Nor does the other editor's Back before its own reply, with this editor's list.
             home.Click(mode == EEditMode.ForceTimer ? EEditMode.TimerCalendar : EEditMode.ForceTimer);
-            Home.Panel<syvelinGui3dEveForceTimerProController>().onBackCallback(Home.Panel<syvelinGui3dEveForceTimerProController>());
+            panel = Home.Panel<syvelinGui3dEveForceTimerProController>();
+            panel.onBackCallback(panel);
             Assert.True(home.Sent().parameters.ContainsKey("get"));
         }
     }
@@ -209,7 +210,6 @@ public static class Editors
 
                 ForceTimerModel row = new ForceTimerModel { ComponentID = node.reference, Value = stored };
                 home.Send(ELogicDataTunnelPluginType.ForceTimer, node.reference, "set", ForceTimerModel.ToJSON(new List<ForceTimerModel> { row }));
-                home.Frame();
                 home.Click(EEditMode.ForceTimer);
                 home.Frame();
                 Assert.Equal(forced, value(Assert.Single(Home.Panel<syvelinGui3dEveForceTimerProController>().rows).component));
